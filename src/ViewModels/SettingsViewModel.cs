@@ -13,11 +13,12 @@ namespace DataFlexOpener.ViewModels;
 public partial class SettingsViewModel : ObservableObject
 {
     /// <summary>
-    /// Window size is not edited in this view, so it is held here only to be written back unchanged
-    /// by GetUpdatedSettings.
+    /// Window size and the pin prompt choice are not edited in this view, so they are held here
+    /// only to be written back unchanged by GetUpdatedSettings.
     /// </summary>
     private readonly double _windowWidth;
     private readonly double _windowHeight;
+    private readonly bool _dontAskAboutPinning;
 
     public ObservableCollection<DataFlexVersion> AvailableVersions { get; }
     public ObservableCollection<Workspace> Workspaces { get; }
@@ -56,6 +57,7 @@ public partial class SettingsViewModel : ObservableObject
     {
         _windowWidth = settings.WindowWidth;
         _windowHeight = settings.WindowHeight;
+        _dontAskAboutPinning = settings.DontAskAboutPinning;
 
         AvailableVersions = new ObservableCollection<DataFlexVersion>(versions);
 
@@ -182,6 +184,7 @@ public partial class SettingsViewModel : ObservableObject
             ReportsExecutablePath = a.ReportsExecutablePath
         }).ToList(),
         WindowWidth = _windowWidth,
-        WindowHeight = _windowHeight
+        WindowHeight = _windowHeight,
+        DontAskAboutPinning = _dontAskAboutPinning
     };
 }
