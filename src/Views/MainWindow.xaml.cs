@@ -44,7 +44,7 @@ public partial class MainWindow : Window
 
         VersionsList.ItemsSource = _versions.Where(v => !_settings.HiddenVersionKeys.Contains(v.VersionKey)).ToList();
         ReportsList.ItemsSource = _reports.Where(r => !_settings.HiddenReportsPaths.Contains(r.ExecutablePath)).ToList();
-        WorkspacesList.ItemsSource = _settings.Workspaces.ToList();
+        WorkspacesList.ItemsSource = _settings.Workspaces;
     }
 
     private void List_MouseDoubleClick(object sender, MouseButtonEventArgs e) => Open(((ListBox)sender).SelectedItem);
