@@ -17,13 +17,7 @@ public sealed class DiscoveryTests : IDisposable
             Registry.ClassesRoot.DeleteSubKeyTree(name, false);
     }
 
-    private string CreateFile(params string[] parts)
-    {
-        var path = Path.Combine([_dir, .. parts]);
-        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-        File.WriteAllText(path, "");
-        return path;
-    }
+    private string CreateFile(params string[] parts) => TestEnvironment.CreateEmptyFile([_dir, .. parts]);
 
     private static void AddInstall(string registryPath, string key, string? rootDir, string? description = null)
     {

@@ -28,13 +28,7 @@ public class LauncherTests
         return File.ReadAllLines(_log);
     }
 
-    private string CreateFile(params string[] parts)
-    {
-        var path = Path.Combine([_dir, .. parts]);
-        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-        File.WriteAllText(path, "");
-        return path;
-    }
+    private string CreateFile(params string[] parts) => TestEnvironment.CreateEmptyFile([_dir, .. parts]);
 
     private DataFlexVersion Version => new() { ExecutablePath = _exe, InstallPath = Path.GetDirectoryName(_exe)! };
 

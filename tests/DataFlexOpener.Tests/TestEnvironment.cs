@@ -11,6 +11,17 @@ internal static class TestEnvironment
     [ModuleInitializer]
     internal static void UseTemporaryApplicationData() =>
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory().FullName);
+
+    /// <summary>
+    /// Creates an empty file at the joined path, with its folders, and returns the path.
+    /// </summary>
+    internal static string CreateEmptyFile(string[] parts)
+    {
+        var path = Path.Combine(parts);
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        File.WriteAllText(path, "");
+        return path;
+    }
 }
 
 /// <summary>
