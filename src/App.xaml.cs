@@ -345,7 +345,7 @@ public partial class App : Application
                ?? _versions.FirstOrDefault();
     }
 
-    private DataFlexVersion? FindVersionByKey(string versionKey)
+    private DataFlexVersion? FindVersionByKey(string? versionKey)
     {
         // An empty key returns null so the caller falls back to the primary version; it also stops
         // the Contains fallback, which would match every name for an empty string.
